@@ -3,6 +3,7 @@ using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Common;
+using Garvavik.Threading;
 using Tools;
 using UnityEngine;
 
