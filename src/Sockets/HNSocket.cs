@@ -236,11 +236,11 @@ namespace Sockets
 
       if (IsConnected)
       {
-        // Starts the receive thread before raising the success event, so data can arrive while the
-        // handler is still running.
+        // Options are set before anything can close the socket. Starts the receive thread before
+        // raising the success event, so data can arrive while the handler is still running.
+        SetOption();
         StartListen();
         SucessConnectHandle();
-        SetOption();
         HNLogger.Log("connect success!!!", "RBSocket", "connectCallback");
       }
       else
@@ -294,13 +294,11 @@ namespace Sockets
           else
           {
             //Socket异常或者连接断开 或者 performentNET强制中断（程序退出） ，该接受线程应该显式关闭
-            if (!IsConnected)
-            {
-              Closed();
-              ErrorHandle();
-              break;
-            }
-            continue;
+            // 0 bytes means the server closed the connection (Socket.Connected stays true after an
+            // orderly close) or Closed() shut the socket down, so the thread closes and reports it.
+            Closed();
+            ErrorHandle();
+            break;
           }
         }
 
