@@ -26,9 +26,9 @@ namespace HNNet.Tests
             states.Add(State);
         }
 
-        public bool NextState()
+        public bool NextState(int timeout = 15000)
         {
-            Assert.True(states.TryTake(out bool state, 15000), "no connect state reported");
+            Assert.True(states.TryTake(out bool state, timeout), "no connect state reported");
             return state;
         }
     }
@@ -110,6 +110,31 @@ namespace HNNet.Tests
             client.ConnectSever();
 
             Assert.False(client.NextState());
+        }
+
+        /// <summary>
+        /// A full backlog holds each connect until HNSocket's 10 s timeout. The connection is not
+        /// destroyed: its timed-out attempts stay pending until the listener closes and then reach
+        /// HNSocket's connect callback, which needs its buffer.
+        /// </summary>
+        [Fact]
+        public void TimeoutReportsFalseAfterThreeRetries()
+        {
+            var full = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            full.Bind(new IPEndPoint(IPAddress.Loopback, 0));
+            full.Listen(0);
+            var waiting = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            waiting.Connect(full.LocalEndPoint);
+            var slow = new StateTemplate();
+            var started = DateTime.Now;
+
+            slow.SetSeverAddress("127.0.0.1", ((IPEndPoint)full.LocalEndPoint).Port);
+            slow.ConnectSever();
+
+            Assert.False(slow.NextState(60000));
+            Assert.True(DateTime.Now - started > TimeSpan.FromSeconds(39));
+            waiting.Close();
+            full.Close();
         }
 
         [Fact]

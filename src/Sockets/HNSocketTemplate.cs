@@ -285,7 +285,6 @@ namespace Sockets
         {
            
             ConnectState = false;
-            isConnecting = false;
 
             var info = string.Format("name:{0},address:{1},port:{2},connect state:{3}", Type, SeverAddress, SeverPort, "连接超时");
             HNLogger.Log(info, "SocketTemplate", "ConnectSeverTimeoutBroadcast");
@@ -295,6 +294,7 @@ namespace Sockets
             if (ConnectCount < 3)
             {
                 ConnectCount++;
+                isConnecting = false;
                 ConnectSever();
             }
             else
