@@ -150,7 +150,7 @@ namespace HNNet.Tests
         }
 
         [Fact]
-        public void SentStructArrivesBehindItsHeader()
+        public void SentPacketsArriveBehindTheirHeaders()
         {
             Connect("127.0.0.1");
 
@@ -160,6 +160,14 @@ namespace HNNet.Tests
             var header = (NetMessageHead)HNNetToolKit.Instance.BytesToStruct(head, typeof(NetMessageHead));
             Assert.Equal(new uint[] { 10, 11, 0, 0, 28 }, new[] { header.bMainID, header.bAssistantID, header.bHandleCode, header.inbReserve, header.uMessageSize });
             Assert.Equal(new Score { UserID = 3, Points = 4 }, (Score)HNNetToolKit.Instance.BytesToStruct(ServerReceive(8), typeof(Score)));
+
+            var headerOnly = new ProtocolPackage();
+            headerOnly.CreatPackage(12, 13, 0, 0);
+            client.SendData(headerOnly);
+
+            var got = new ProtocolPackage();
+            got.ParsePackage(ServerReceive(20));
+            Assert.Equal(new uint[] { 12, 13 }, new[] { got.MainID, got.AssID });
         }
 
         [Fact]

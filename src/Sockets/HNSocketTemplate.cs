@@ -362,10 +362,10 @@ namespace Sockets
         public void SendData(uint bMainID, uint bAssistantID, uint bHandleCode, uint inbReserve, byte[] structobj)
         {
          
-            HNLogger.Log(string.Format("发送数据包> bMainID：{0}，bAssistantID：{1}，数据大小:{2}", bMainID, bAssistantID,structobj.Length),"HNSocketTemplate","SendData");
             ProtocolPackage pack = new ProtocolPackage();
             pack.CreatPackage(bMainID, bAssistantID, bHandleCode, inbReserve, structobj);
             var malloc = pack.Getpackage();
+            HNLogger.Log(string.Format("发送数据包> bMainID：{0}，bAssistantID：{1}，数据大小:{2}", bMainID, bAssistantID,malloc.Length),"HNSocketTemplate","SendData");
             SendData(malloc);
         }
 
