@@ -21,13 +21,7 @@ namespace Tools
         public int Capacity
         {
             get { return items.Length; }
-            set
-            {
-                T[] resized = new T[value];
-                Array.Copy(items, head, resized, 0, count);
-                items = resized;
-                head = 0;
-            }
+            set { MoveUnreadTo(new T[value]); }
         }
 
         public int Available
@@ -48,8 +42,7 @@ namespace Tools
             }
             if (head + count + block.Length > items.Length)
             {
-                Array.Copy(items, head, items, 0, count);
-                head = 0;
+                MoveUnreadTo(items);
             }
             Array.Copy(block, 0, items, head + count, block.Length);
             count += block.Length;
@@ -78,6 +71,16 @@ namespace Tools
                 count -= size;
             }
             return result;
+        }
+
+        /// <summary>
+        /// Puts the unread items at the start of target, which may be the current array.
+        /// </summary>
+        private void MoveUnreadTo(T[] target)
+        {
+            Array.Copy(items, head, target, 0, count);
+            items = target;
+            head = 0;
         }
 
         public void Clear()
