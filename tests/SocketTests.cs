@@ -112,6 +112,21 @@ namespace HNNet.Tests
             Assert.False(client.NextState());
         }
 
+        [Fact]
+        public void ConnectThatCannotStartReportsFalse()
+        {
+            var socket = new HNSocket();
+            var states = new BlockingCollection<bool>();
+            socket.RegisterByteBuff(new HNArrayByteBuff());
+            socket.RegisterConnectEvent(states.Add);
+
+            socket.ConnectWithIp("::1", Port);
+
+            Assert.True(states.TryTake(out bool state, 5000));
+            Assert.False(state);
+            socket.DestroySelf();
+        }
+
         /// <summary>
         /// A full backlog holds each connect until HNSocket's 10 s timeout. The connection is not
         /// destroyed: its timed-out attempts stay pending until the listener closes and then reach

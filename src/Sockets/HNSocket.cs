@@ -168,9 +168,10 @@ namespace Sockets
       catch (Exception e)
       {
         HNLogger.ErrorInfo(e.ToString(), "RBSocket", "Connect");
+        Closed();
+        ErrorHandle();
+        return;
       }
-      // If BeginConnect threw, result is still null, so this line throws a NullReferenceException
-      // to the caller.
       bool success = result.AsyncWaitHandle.WaitOne(NET_TIME_OUT, true);
       if (!success)
       {
