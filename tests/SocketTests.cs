@@ -128,9 +128,8 @@ namespace HNNet.Tests
         }
 
         /// <summary>
-        /// A full backlog holds each connect until HNSocket's 10 s timeout. The connection is not
-        /// destroyed: its timed-out attempts stay pending until the listener closes and then reach
-        /// HNSocket's connect callback, which needs its buffer.
+        /// A full backlog holds each connect until HNSocket's 10 s timeout. Once the backlog is
+        /// free, an attempt left open would get through.
         /// </summary>
         [Fact]
         public void TimeoutReportsFalseAfterThreeRetries()
@@ -148,6 +147,9 @@ namespace HNNet.Tests
 
             Assert.False(slow.NextState(60000));
             Assert.True(DateTime.Now - started > TimeSpan.FromSeconds(39));
+            full.Accept().Close();
+            Assert.False(full.Poll(10000000, SelectMode.SelectRead), "a timed-out attempt is still open");
+            slow.DestroySelf();
             waiting.Close();
             full.Close();
         }

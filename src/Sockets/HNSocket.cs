@@ -218,11 +218,13 @@ namespace Sockets
     }
 
     /// <summary>
-    /// Runs on a thread-pool thread; byteBuff is cleared first so bytes left from an earlier
-    /// connection cannot mix into the new stream.
+    /// Runs on a thread-pool thread. An attempt that Closed has already closed is ignored;
+    /// otherwise byteBuff is cleared first so bytes left from an earlier connection cannot mix
+    /// into the new stream.
     /// </summary>
     private void connectCallback(IAsyncResult asyncConnect)
     {
+      if (asyncConnect.AsyncState != clientSocket) return;
       byteBuff.Clear();
       Socket client = (Socket)asyncConnect.AsyncState;
       try
@@ -436,9 +438,8 @@ namespace Sockets
     }
 
     /// <summary>
-    /// Sets ReceiveFlag to false so the receive thread stops on its next check. A thread blocked in
-    /// Receive wakes only when the socket is closed, and that happens here only while the socket
-    /// still reports Connected.
+    /// Sets ReceiveFlag to false so the receive thread stops on its next check, and closes the
+    /// socket, which also wakes a thread blocked in Receive or ends a pending connect.
     /// </summary>
     public void Closed()
     {
@@ -461,8 +462,8 @@ namespace Sockets
           if (clientSocket.Connected)
           {
             clientSocket.Shutdown(SocketShutdown.Both);
-            clientSocket.Close();
           }
+          clientSocket.Close();
           clientSocket = null;
         }
       }
