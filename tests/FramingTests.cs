@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
+using System.Threading;
 using Common;
 using Sockets;
 using Xunit;
@@ -70,6 +72,30 @@ namespace HNNet.Tests
 
             Assert.Empty(got);
             Assert.Equal(0, template.Buffered);
+        }
+
+        [Fact]
+        public void CacheGivesBackEveryPackagePushedWhileItIsRead()
+        {
+            var cache = new HNMessageCache();
+            var package = new ProtocolPackage();
+            const int total = 1000000;
+            var push = new Thread(() =>
+            {
+                for (int i = 0; i < total; i++) cache.OnPushPackage(package);
+            });
+            push.Start();
+
+            int got = 0;
+            var watch = Stopwatch.StartNew();
+            while (got < total && watch.ElapsedMilliseconds < 20000)
+            {
+                if (cache.GetPackage() != null) got++;
+            }
+
+            Assert.True(push.Join(5000));
+            Assert.Equal(total, got);
+            Assert.False(cache.Havedata);
         }
 
         [Fact]

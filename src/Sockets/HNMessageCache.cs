@@ -45,7 +45,7 @@ namespace Sockets
                 System.Threading.Interlocked.Increment(ref HNMessageCache.flag);
                 PackageCache.Enqueue(package);
                 // Separate from the queue's own count, and raised only after Enqueue succeeds.
-                count++;
+                System.Threading.Interlocked.Increment(ref count);
             }
             catch (Exception e)
             {
@@ -62,7 +62,7 @@ namespace Sockets
             if (this.IsEnqueue) return null;
             // Returns null rather than throwing when empty or while an enqueue is under way.
             if (count < 1) return null;
-            count--;
+            System.Threading.Interlocked.Decrement(ref count);
             return PackageCache.Dequeue();
         }
 
