@@ -185,6 +185,11 @@ namespace HNNet.Tests
             var got = new ProtocolPackage();
             got.ParsePackage(ServerReceive(20));
             Assert.Equal(new uint[] { 12, 13 }, new[] { got.MainID, got.AssID });
+
+            for (uint i = 0; i < 1000; i++) client.SendData(14, i);
+            byte[] burst = ServerReceive(1000 * 20);
+            var order = Enumerable.Range(0, 1000).Select(i => BitConverter.ToUInt32(burst, i * 20 + 4));
+            Assert.Equal(Enumerable.Range(0, 1000).Select(i => (uint)i), order);
         }
 
         [Fact]

@@ -394,13 +394,13 @@ namespace Sockets
         }
 
         /// <summary>
-        /// Each send starts its own lowest-priority thread, so the order in which several sends
-        /// reach the socket is not guaranteed.
+        /// Hands the packet to the socket's asynchronous send on the caller's thread, so several
+        /// sends reach the socket in the order they were made.
         /// </summary>
         private void SendData(byte[] data)
         {
             var pD = data as object;
-            Loom.StartSingleThread(AsyncSendData, pD, System.Threading.ThreadPriority.Lowest, true);       
+            AsyncSendData(pD);
         }
 
         private void AsyncSendData(object data)
