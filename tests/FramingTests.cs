@@ -46,7 +46,7 @@ namespace HNNet.Tests
             var template = new FeedTemplate();
             var got = new List<byte[]>();
             template.AddDefaultProcess(p => got.Add(p.Getpackage()));
-            byte[][] sent = { Packet(1, 1, 8), Packet(1, 2, 0), Packet(1, 3, 40000) };
+            byte[][] sent = { Packet(1, 1, 8), Packet(1, 2, 0), Packet(1, 3, 70000) };
             byte[] stream = sent.SelectMany(b => b).ToArray();
 
             template.Receive(stream.Take(10).ToArray());

@@ -11,9 +11,9 @@ namespace Sockets
             try
             {
                 int count = data.Length;
-                // Grows by doubling once. For example, capacity 1024 with 100 bytes free and a
-                // 300-byte block becomes 2048.
-                if (buffer.Space < count)
+                // Doubles until the block fits. For example, capacity 1024 with 100 bytes free and
+                // a 300-byte block becomes 2048.
+                while (buffer.Space < count)
                 {
                     buffer.Capacity = buffer.Capacity * 2;
                 }

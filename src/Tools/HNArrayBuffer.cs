@@ -9,7 +9,7 @@ namespace Tools
     public class HNArrayBuffer<T>
     {
         /// <summary>
-        /// Twice HNSocket's 16400-byte receive chunk, so one doubling always fits a chunk.
+        /// Twice HNSocket's 16400-byte receive chunk.
         /// </summary>
         private T[] items = new T[2 * 16400];
         private int head = 0;
