@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Threading;
 using Tools;
@@ -35,6 +36,37 @@ namespace HNNet.Tests
 
             Assert.False(done.haveError);
             Assert.Equal(new byte[] { 1, 2, 3 }, data);
+            File.Delete(path);
+        }
+
+        [Fact]
+        public void ReadsOfOnePathStartingAndEndingAtOnceKeepTheTableWhole()
+        {
+            string path = Path.GetTempFileName();
+            var starts = new Thread[2];
+            Exception failed = null;
+            for (int t = 0; t < starts.Length; t++)
+            {
+                starts[t] = new Thread(() =>
+                {
+                    try
+                    {
+                        for (int i = 0; i < 20000; i++) HNReadFile.StartRead(path, r => { });
+                    }
+                    catch (Exception e)
+                    {
+                        failed = e;
+                    }
+                });
+                starts[t].Start();
+            }
+
+            while (starts[0].IsAlive || starts[1].IsAlive)
+            {
+                Assert.Equal(0.0f, HNReadFile.GetReadProcess(path));
+            }
+
+            Assert.Null(failed);
             File.Delete(path);
         }
 

@@ -32,26 +32,32 @@ namespace Tools
         /// </summary>
         public static bool AddReading(HNReadFile read)
         {
-            if (IsReading(read.path))
-            {
-                return false;
-            }
             lock (Reading)
             {
+                if (IsReading(read.path))
+                {
+                    return false;
+                }
                 Reading.Add(read.path, read);
             }
             return true;
         }
         public static bool IsReading(string path)
         {
-            return Reading.ContainsKey(path);
+            lock (Reading)
+            {
+                return Reading.ContainsKey(path);
+            }
         }
         public static float GetReadProcess(string path)
         {
-            if (IsReading(path))
+            lock (Reading)
             {
-                HNReadFile re = Reading[path];
-                return re.process;
+                if (IsReading(path))
+                {
+                    HNReadFile re = Reading[path];
+                    return re.process;
+                }
             }
             return 0.0f;
         }
@@ -97,12 +103,12 @@ namespace Tools
             }
             catch (System.IO.IOException io)
             {
-                HNLogger.Log(io.Message + "/n/n" + io.StackTrace);
+                HNLogger.Log(io.Message + "\n\n" + io.StackTrace);
                 this.haveError = true;
             }
             catch (System.Exception exp)
             {
-                HNLogger.Log(exp.Message + "/n/n" + exp.StackTrace);
+                HNLogger.Log(exp.Message + "\n\n" + exp.StackTrace);
                 this.haveError = true;
             }
             finally
@@ -114,23 +120,29 @@ namespace Tools
         /// <summary>
         /// The callback runs on the read thread, not Unity's main thread. data is cleared as soon
         /// as it returns, so the callback must keep the array reference itself. The path stays in
-        /// Reading until after the callback.
+        /// Reading until after the callback, and leaves it even when the callback throws.
         /// </summary>
         private void OnComplete()
         {
-            if (callback != null)
+            try
             {
-                callback(this);
+                if (callback != null)
+                {
+                    callback(this);
+                }
+                else
+                {
+                    HNLogger.Log("回调为null","ReadFile","OnComplete");
+                }
             }
-            else
+            finally
             {
-                HNLogger.Log("回调为null","ReadFile","OnComplete");
-            }
-            DestroySelf();
+                DestroySelf();
 
-            lock (Reading)
-            {
-                HNReadFile.Reading.Remove(this.path);
+                lock (Reading)
+                {
+                    HNReadFile.Reading.Remove(this.path);
+                }
             }
         }
 
