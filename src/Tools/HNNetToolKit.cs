@@ -303,7 +303,7 @@ namespace Tools
                 for (int j = 0; j < col; j++)
                 {
                     T o = data[i, j];
-                    result.Append(o.ToString());
+                    result.Append(o == null ? "null" : o.ToString());
                     result.Append(",");
                 }
                 result.Append("],");
@@ -334,6 +334,7 @@ namespace Tools
         {
             List<int> result = new List<int>();
             List<object> bytesArray = BytesToStructArray(data, typeof(int));
+            if (bytesArray == null) return null;
             for (int i = 0; i < bytesArray.Count; i++)
             {
                 int d = (int)bytesArray[i];
@@ -350,8 +351,9 @@ namespace Tools
                 HNLogger.ErrorInfo(msg, "NetToolKit", "BytesToIntArray");
                 return -1;
             }
-            // The bytes are read as big-endian. On a little-endian host the caller's own array is
-            // reversed in place, so it is left byte-swapped after the call.
+            // The bytes are read as big-endian, from a copy, so the caller's array is left as it
+            // was.
+            data = (byte[])data.Clone();
             if (BitConverter.IsLittleEndian)
                 Array.Reverse(data);     // 如果是小端系统,则反转成大端系统
             int result = BitConverter.ToInt32(data, 0);
