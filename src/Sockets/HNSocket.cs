@@ -118,8 +118,9 @@ namespace Sockets
     }
 
     /// <summary>
-    /// Resolves the name through DNS and uses only the first address returned; resolution or parse
-    /// errors are reported as a failed connection.
+    /// Resolves the name through DNS and uses the first IPv4 address returned, as the socket is
+    /// IPv4 off iOS, else the first address; resolution or parse errors are reported as a failed
+    /// connection.
     /// </summary>
     public void Connect(string HostNameOrIP, int Port)
     {
@@ -134,7 +135,8 @@ namespace Sockets
       try
       {
         IPHostEntry initHostEntry = Dns.GetHostEntry(HostNameOrIP);
-        string initIp = initHostEntry.AddressList[0].ToString();
+        IPAddress initAddress = Array.Find(initHostEntry.AddressList, a => a.AddressFamily == AddressFamily.InterNetwork);
+        string initIp = (initAddress ?? initHostEntry.AddressList[0]).ToString();
         HNLogger.Log("分析得到的ip:" + initIp, null, null);
 
         //初始化成IPV4
