@@ -24,14 +24,6 @@ namespace Garvavik.Threading
         }
 
         /// <summary>
-        /// As above, with the argument handed to the method.
-        /// </summary>
-        public static Thread StartSingleThread(ThreadDispatchDelegateArg targetMethod, object argument, ThreadPriority priority, bool autoStartThread)
-        {
-            return StartSingleThread(() => targetMethod(argument), priority, autoStartThread);
-        }
-
-        /// <summary>
         /// Blocks the calling thread for that many seconds.
         /// </summary>
         public static void WaitForSeconds(float seconds)
