@@ -465,8 +465,11 @@ namespace Sockets
           {
             clientSocket.Shutdown(SocketShutdown.Both);
           }
-          clientSocket.Close();
+          // The field is cleared before Close, so the callback that Close fires for a pending
+          // connect already sees this attempt as closed.
+          Socket closing = clientSocket;
           clientSocket = null;
+          closing.Close();
         }
       }
     }
