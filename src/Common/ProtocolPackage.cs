@@ -158,8 +158,7 @@ namespace Common
             get
             {
                 // Recomputed on every read; nothing caches it.
-                int size = HNNetToolKit.Instance.ObjectSize(new NetMessageHead().GetType());
-                return size;
+                return HNNetToolKit.Instance.ObjectSize(typeof(NetMessageHead));
             }
         }
         /// <summary>

@@ -35,15 +35,13 @@ namespace Sockets
 
         public byte[] Dequeue(int size)
         {
-            byte[] b=null;
-            b = buffer.Read(size);
-            return b;
+            return buffer.Read(size);
         }
 
         public int Count
         {
             // Number of bytes written and not yet read.
-            get { int length = -1; length = buffer.Available; return length; }
+            get { return buffer.Available; }
         }
 
         public void Clear()

@@ -77,8 +77,7 @@ namespace Sockets
             {
                 return false;
             }
-            NetMessageHead Head = new NetMessageHead();
-            Head = (NetMessageHead)(HNNetToolKit.Instance.BytesToStruct(head, Head.GetType()));
+            NetMessageHead Head = (NetMessageHead)HNNetToolKit.Instance.BytesToStruct(head, typeof(NetMessageHead));
             int messageSize = (int)Head.uMessageSize;
             // A size smaller than the header cannot be valid. Packet boundaries are then lost, so
             // every buffered byte is dropped.

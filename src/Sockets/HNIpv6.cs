@@ -22,10 +22,7 @@ namespace Sockets
 
             if (UnityEngine.Application.platform == UnityEngine.RuntimePlatform.IPhonePlayer)
             {
-                string mIPv6 = getIPv6(mHost, mPort);
-            
-
-                return mIPv6;
+                return getIPv6(mHost, mPort);
             }
             else
                 return mHost + "&&ipv4";

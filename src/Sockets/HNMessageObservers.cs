@@ -256,8 +256,7 @@ namespace Sockets
             if (SpecificObservers.ContainsKey(id))
             {
 
-                PrecessPackage p = SpecificObservers[id];
-                return p;
+                return SpecificObservers[id];
             }
             else
             {

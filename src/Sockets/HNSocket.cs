@@ -427,8 +427,8 @@ namespace Sockets
           int size = data.Length;
           // Fire-and-forget send; EndSend is never called, so a failure after the send starts goes
           // unnoticed.
-          var result = clientSocket.BeginSend(data, 0, size, SocketFlags.None, sendCallback,
-                                              clientSocket);
+          clientSocket.BeginSend(data, 0, size, SocketFlags.None, sendCallback,
+                                 clientSocket);
         }
         catch (Exception e)
         {

@@ -399,8 +399,7 @@ namespace Sockets
         /// </summary>
         private void SendData(byte[] data)
         {
-            var pD = data as object;
-            AsyncSendData(pD);
+            AsyncSendData(data);
         }
 
         private void AsyncSendData(object data)

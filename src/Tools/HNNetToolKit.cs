@@ -186,8 +186,7 @@ namespace Tools
 		public byte[] SbyteToByte (sbyte[] sd)
 		{
             // The cast wraps rather than clamps, so -1 becomes 255.
-            byte[] bytes = Array.ConvertAll(sd, item => (byte)item);
-            return bytes;
+            return Array.ConvertAll(sd, item => (byte)item);
 		}
 		//sbyte到byte的转换 
 		//字节数组到字节数组
@@ -213,8 +212,7 @@ namespace Tools
 		
 		public string ByteArrayToString(byte[] data)
 		{
-			string res = Gb2312.GetString(data);
-			return res;
+			return Gb2312.GetString(data);
 		}
 		
 		/// <summary>
@@ -226,8 +224,7 @@ namespace Tools
 			// encode is a code page number passed to Encoding.GetEncoding, which throws if that
 			// code page is not available.
 			Encoding encoding = Encoding.GetEncoding(encode);
-			string res = encoding.GetString(newData);
-			return res;
+			return encoding.GetString(newData);
 		}
 		
 		
@@ -255,8 +252,7 @@ namespace Tools
 		public sbyte[] StringToSbyteArray(string str)
 		{
 			byte[] mb = Gb2312.GetBytes(str);
-			sbyte[] result = byteToSbyte(mb);
-			return result;
+			return byteToSbyte(mb);
 		}
 		#endregion
         /// <summary>
@@ -356,8 +352,7 @@ namespace Tools
             data = (byte[])data.Clone();
             if (BitConverter.IsLittleEndian)
                 Array.Reverse(data);     // 如果是小端系统,则反转成大端系统
-            int result = BitConverter.ToInt32(data, 0);
-            return result;
+            return BitConverter.ToInt32(data, 0);
         }
 
         public bool IsInteger(string strIn)
@@ -429,7 +424,6 @@ namespace Tools
 
         public string SliptString(string msg)
         {
-            int total = msg.Length;
             StringBuilder result = new StringBuilder();
             char[] newline = { '@' };
             // Each '@' becomes a line break, and every piece, including the last, gets a trailing

@@ -93,13 +93,9 @@ namespace Tools
                 OnComplete();
                 return;
             }
-            int ticket = Environment.TickCount;
             try
             {
                 data = HNFileTools.ReadFile(path);
-
-                int length = data.Length;
-                int useT = Environment.TickCount - ticket;
             }
             catch (System.IO.IOException io)
             {
