@@ -8,6 +8,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using Common;
+using Tools;
 
 namespace GameServer
 {
@@ -20,7 +21,7 @@ namespace GameServer
         /// HNSocketTemplate's default heartbeat MainID and AssID.
         /// </summary>
         private const uint HeartBeatID = 0xFFFFFFFA;
-        private const int HeadSize = 20;
+        private static readonly int HeadSize = HNNetToolKit.Instance.ObjectSize(typeof(NetMessageHead));
         private static readonly List<NetworkStream> clients = new List<NetworkStream>();
         private static Timer heartbeatTimer;
 
@@ -61,7 +62,8 @@ namespace GameServer
                 byte[] head;
                 while ((head = ReadExact(stream, HeadSize)) != null)
                 {
-                    int size = (int)BitConverter.ToUInt32(head, 16);
+                    var header = (NetMessageHead)HNNetToolKit.Instance.BytesToStruct(head, typeof(NetMessageHead));
+                    int size = (int)header.uMessageSize;
                     byte[] packet = new byte[Math.Max(size, HeadSize)];
                     Array.Copy(head, packet, HeadSize);
                     byte[] body = ReadExact(stream, packet.Length - HeadSize);
